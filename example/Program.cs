@@ -2,13 +2,14 @@ using System;
 using System.IO;
 using AutoMate.Plugins.Advanced.ML;
 using Microsoft.ML;
+using Microsoft.ML.Trainers;
 
-// Train a tiny model on y = 2x and save it, as a user would have done elsewhere.
+// Train a tiny model on y = 2x (one thread, so the same every run) and save it, as a user would have done elsewhere.
 var mlContext = new MLContext(seed: 1);
 var rows = Array.ConvertAll(new[] { 1f, 2f, 3f, 4f, 5f, 6f }, x => new ModelInput { X = x, Label = 2 * x });
 var data = mlContext.Data.LoadFromEnumerable(rows);
 var pipeline = mlContext.Transforms.Concatenate("Features", nameof(ModelInput.X))
-    .Append(mlContext.Regression.Trainers.Sdca(maximumNumberOfIterations: 100));
+    .Append(mlContext.Regression.Trainers.Sdca(new SdcaRegressionTrainer.Options { NumberOfThreads = 1 }));
 var modelPath = Path.Combine(Path.GetTempPath(), "example-model.zip");
 mlContext.Model.Save(pipeline.Fit(data), data.Schema, modelPath);
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.ML;
+using Microsoft.ML.Trainers;
 using Xunit;
 
 namespace AutoMate.Plugins.Advanced.ML.Tests
@@ -27,7 +28,7 @@ namespace AutoMate.Plugins.Advanced.ML.Tests
             var rows = Array.ConvertAll(new[] { 1f, 2f, 3f, 4f, 5f, 6f }, x => new LineInput { X = x, Label = 2 * x });
             var data = mlContext.Data.LoadFromEnumerable(rows);
             var pipeline = mlContext.Transforms.Concatenate("Features", nameof(LineInput.X))
-                .Append(mlContext.Regression.Trainers.Sdca(maximumNumberOfIterations: 100));
+                .Append(mlContext.Regression.Trainers.Sdca(new SdcaRegressionTrainer.Options { NumberOfThreads = 1 }));
             var path = Path.GetTempFileName();
             mlContext.Model.Save(pipeline.Fit(data), data.Schema, path);
             return path;
@@ -47,8 +48,8 @@ namespace AutoMate.Plugins.Advanced.ML.Tests
 
             Assert.Equal(typeof(LineInput), client.InputType);
             Assert.Equal(typeof(LinePrediction), client.OutputType);
-            Assert.Equal(3f, ((LinePrediction)client.Predict(new LineInput { X = 1.5f })).Score, 1f);
-            Assert.Equal(10f, ((LinePrediction)client.Predict(new LineInput { X = 5f })).Score, 1f);
+            Assert.Equal(3f, ((LinePrediction)client.Predict(new LineInput { X = 1.5f })).Score, 0.1f);
+            Assert.Equal(10f, ((LinePrediction)client.Predict(new LineInput { X = 5f })).Score, 0.1f);
         }
 
         [Fact]
