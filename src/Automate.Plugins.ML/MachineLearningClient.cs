@@ -90,16 +90,12 @@ namespace AutoMate.Plugins.Advanced.ML
 
                 _mlModel = _mlContext!.Model.Load(modelPath, out var _);
 
-#pragma warning disable CS8974
-
                 var methodInfo = _mlContext.Model
                     .GetType().GetMethods()
                     .FirstOrDefault(x => x.Name == "CreatePredictionEngine" && x.IsGenericMethod)!
                     .MakeGenericMethod(_inputType, _outputType);
 
                 _predictionEngine = methodInfo.Invoke(_mlContext.Model, [_mlModel, true, null, null]);
-
-#pragma warning restore CS8974
             }
             catch (Exception ex)
             {
